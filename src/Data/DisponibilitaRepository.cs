@@ -14,10 +14,12 @@ public class DisponibilitaRepository
 {
     public IEnumerable<Disponibilita> PerMese(int anno, int mese)
     {
-        // The month window starts at local midnight on the first day, converted to UTC, and ends
-        // one month later; the start is inclusive and the end exclusive.
-        var inizio = new DateTime(anno, mese, 1, 0, 0, 0, DateTimeKind.Local).ToUniversalTime();
-        var fine = inizio.AddMonths(1);
+        // The month window starts at local midnight on the first day and ends at local midnight on
+        // the first day of the next month, both converted to UTC; the start is inclusive and the
+        // end exclusive.
+        var primo = new DateTime(anno, mese, 1, 0, 0, 0, DateTimeKind.Local);
+        var inizio = primo.ToUniversalTime();
+        var fine = primo.AddMonths(1).ToUniversalTime();
         using var c = DatabaseContext.ApriConnessione();
         // UTC "O" strings have a fixed width and end in Z, so the text comparisons in SQL follow
         // chronological order; Dapper buffers the rows by default before the connection is

@@ -12,10 +12,14 @@ public enum TipoAzione
 {
     Login    = 0,
     Logout   = 1,
-    Creazione = 2,
+    Inserimento = 2,
     Modifica = 3,
-    Eliminazione = 4,
-    Altro    = 5
+    Cancellazione = 4,
+    Altro    = 5,
+    Backup   = 6,
+    Export   = 7,
+    LoginFallito = 8,
+    CambioPassword = 9
 }
 
 /// <summary>

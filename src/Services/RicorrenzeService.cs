@@ -53,7 +53,7 @@ public class RicorrenzeService
             // Occurrences start from da and are taken in the order returned. Reading stops at the
             // first one whose start reaches fine.
             var occorrenze = evento.GetOccurrences(
-                new CalDateTime(da, true))
+                new CalDateTime(DateTime.SpecifyKind(da, DateTimeKind.Unspecified), true))
                 .TakeWhile(occ => occ.Period.StartTime.Value < fine);
 
             foreach (var occ in occorrenze)

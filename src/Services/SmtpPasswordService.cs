@@ -26,31 +26,36 @@ public static class SmtpPasswordService
         Encoding.UTF8.GetBytes("ZalbeZo.smtp.v1");
 
     /// <summary>Decifra e restituisce la password salvata, o null.</summary>
-    public static string? Leggi()
+    public static string? Leggi() => Leggi(PercorsoChiave, EntropyApp);
+
+    /// <summary>Cifra e salva la password.</summary>
+    public static void Salva(string password) => Salva(PercorsoChiave, EntropyApp, password);
+
+    /// <summary>Decifra il file indicato con la sua entropy (anche per la passphrase del portale).</summary>
+    internal static string? Leggi(string percorso, byte[] entropia)
     {
         // A missing file means no password was saved. A decryption failure from Unprotect is not
         // caught here and reaches the caller.
-        if (!File.Exists(PercorsoChiave)) return null;
-        byte[] cifrata = File.ReadAllBytes(PercorsoChiave);
+        if (!File.Exists(percorso)) return null;
+        byte[] cifrata = File.ReadAllBytes(percorso);
         byte[] chiara = ProtectedData.Unprotect(
-            cifrata, EntropyApp, DataProtectionScope.CurrentUser);
+            cifrata, entropia, DataProtectionScope.CurrentUser);
         return Encoding.UTF8.GetString(chiara);
     }
 
-    /// <summary>Cifra e salva la password.</summary>
-    public static void Salva(string password)
+    internal static void Salva(string percorso, byte[] entropia, string password)
     {
         byte[] cifrata = ProtectedData.Protect(
-            Encoding.UTF8.GetBytes(password), EntropyApp,
+            Encoding.UTF8.GetBytes(password), entropia,
             DataProtectionScope.CurrentUser);
         // On Windows, File.WriteAllBytes fails when overwriting a hidden file. The attribute is
         // therefore reset before writing and set again afterwards.
-        if (File.Exists(PercorsoChiave))
-            File.SetAttributes(PercorsoChiave, FileAttributes.Normal);
-        File.WriteAllBytes(PercorsoChiave, cifrata);
+        if (File.Exists(percorso))
+            File.SetAttributes(percorso, FileAttributes.Normal);
+        File.WriteAllBytes(percorso, cifrata);
         try
         {
-            File.SetAttributes(PercorsoChiave, FileAttributes.Hidden);
+            File.SetAttributes(percorso, FileAttributes.Hidden);
         }
         catch
         {

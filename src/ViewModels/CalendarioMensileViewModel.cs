@@ -82,7 +82,7 @@ public partial class CalendarioMensileViewModel : ObservableObject
         var generate = _ricorrenze.Espandi(primoGiorno, primoGiorno.AddMonths(1))
             .Where(o => o.Ora >= 6
                      && o.Ora <= 21)
-            .Select(o => (o.RadioamatoreId, o.Data, o.Ora));
+            .Select(o => (o.RadioamatoreId, Data: o.Giorno, o.Ora));
         // The dictionary is keyed by (date, hour); slots where nobody is available get no entry,
         // which is why the loop below defaults to zero.
         var perGiornoOra = specifiche.Concat(generate).Distinct()

@@ -64,7 +64,7 @@ public partial class DialogoRadioamatoreViewModel : ObservableObject
 
     /// Numero telefonico: 6..20 caratteri ammessi tra cifre, spazi e un
     /// 'più' iniziale; devono esserci almeno 6 cifre reali.
-    private static bool TelefonoValido(string telefono)
+    internal static bool TelefonoValido(string telefono)
     {
         // Accetta cifre, spazi e un eventuale prefisso internazionale '+'.
         if (!Regex.IsMatch(telefono.Trim(), @"^\+?[0-9 ]{6,20}$")) return false;
@@ -72,7 +72,7 @@ public partial class DialogoRadioamatoreViewModel : ObservableObject
         return telefono.Count(char.IsDigit) >= 6;
     }
 
-    private static bool EmailValida(string email)
+    internal static bool EmailValida(string email)
         => Regex.IsMatch(email.Trim(), @"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 
     /// Salva (nuovo o modifica). Ritorna false, con MessaggioErrore

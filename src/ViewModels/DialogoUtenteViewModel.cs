@@ -56,7 +56,7 @@ public partial class DialogoUtenteViewModel : ObservableObject
         if (EModifica)
         {
             // Non si può togliere l'ultimo Admin attivo riassegnandogli il ruolo di Lettore
-            if (_esistente!.Ruolo == Ruolo.Admin && ruoloScelto == Ruolo.Lettore && _repo.ContaAdminAttivi() <= 1)
+            if (_esistente!.Ruolo == Ruolo.Admin && ruoloScelto == Ruolo.Operatore && _repo.ContaAdminAttivi() <= 1)
             {
                 MessaggioErrore = "Non puoi togliere l'ultimo Admin attivo";
                 return false;

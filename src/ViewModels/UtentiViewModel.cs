@@ -75,7 +75,7 @@ public partial class UtentiViewModel : ObservableObject {
         // their own account or the last active admin.
         if (!attivo && utente.Id == ut?.Id)
             return "Non puoi disattivare il tuo stesso account.";
-        if (!attivo && utente.Ruolo == RuoloUtente.Admin && _repo.ContaAdminAttivi() <= 1)
+        if (!attivo && utente.Ruolo == Ruolo.Admin && _repo.ContaAdminAttivi() <= 1)
             return "Non puoi disattivare l'ultimo Admin attivo.";
         _repo.ImpostaAttivo(utente.Id, attivo);
         LogRepository.Registra(ut?.Id, ut?.Username ?? "?", TipoAzione.Modifica,

@@ -17,15 +17,15 @@ public partial class DialogoPassphraseWindow : Window
     /// </summary>
     public string Passphrase { get; private set; } = string.Empty;
 
-    public DialogoPassphraseWindow(string titolo, string messaggio, bool richiedeConferma)
+    public DialogoPassphraseWindow(string titolo, string messaggio, bool confermaRipetizione)
     {
         InitializeComponent();
         FinestraEstensioni.AdattaASchermo(this);
-        _richiedeConferma = richiedeConferma;
+        _richiedeConferma = confermaRipetizione;
         Title = titolo;
         LblTitolo.Text = titolo;
         LblMessaggio.Text = messaggio;
-        PannelloConferma.Visibility = richiedeConferma ? Visibility.Visible : Visibility.Collapsed;
+        PannelloConferma.Visibility = confermaRipetizione ? Visibility.Visible : Visibility.Collapsed;
     }
 
     private void Ok_Click(object sender, RoutedEventArgs e)
