@@ -81,6 +81,8 @@ public partial class App : Application
         // This must run before the first Microsoft.Data.Sqlite connection is opened, so it stays
         // ahead of the migration check and the repository calls below.
         SQLitePCL.Batteries_V2.Init();
+        // PDFsharp Core non conosce i font di sistema: i PDF li cercano nella cartella di Windows.
+        PdfSharp.Fonts.GlobalFontSettings.FontResolver = RisolutoreFont.Windows();
         ApplicaTema(ImpostazioniService.LeggiTema());
 
         // Primo avvio: manca il database, serve creare l'account amministratore.
