@@ -96,20 +96,23 @@ public static class DocumentiInterniService
     }
 
     /// <summary>Cancella i file decifrati lasciati nella cartella temporanea dalle aperture precedenti.</summary>
-    public static void PuliziaCartellaTemp()
+    public static void PuliziaCartellaTemp() => SvuotaCartella(CartellaTemp);
+
+    /// <summary>Cancella i file della cartella e poi la cartella, ignorando gli errori (anche per le altre cartelle temporanee).</summary>
+    internal static void SvuotaCartella(string cartella)
     {
-        if (!Directory.Exists(CartellaTemp)) return;
-        foreach (string f in Directory.EnumerateFiles(CartellaTemp))
+        if (!Directory.Exists(cartella)) return;
+        foreach (string f in Directory.EnumerateFiles(cartella))
         {
             // Errors on a single file, for example one still open in another program, are ignored
             // so the loop can continue.
             try { File.Delete(f); } catch { }
         }
         // Deleting the folder fails while any files remain, and that error is ignored too.
-        try { Directory.Delete(CartellaTemp); } catch { }
+        try { Directory.Delete(cartella); } catch { }
     }
 
-    private static string SanificaNomeFile(string nome)
+    internal static string SanificaNomeFile(string nome)
     {
         // Replaces every character that is not allowed in a file name with an underscore.
         foreach (char c in Path.GetInvalidFileNameChars())

@@ -64,7 +64,7 @@ public static class PromemoriaService
 
         Directory.CreateDirectory(CartellaPdfTemporanei);
         string percorso = Path.Combine(CartellaPdfTemporanei,
-            NomeFile($"Turni_{r.NomeCompleto}_{lunedi:yyyy-MM-dd}") + ".pdf");
+            DocumentiInterniService.SanificaNomeFile($"Turni_{r.NomeCompleto}_{lunedi:yyyy-MM-dd}") + ".pdf");
         PdfExportService.EsportaSettimanaRadioamatore(r, lunedi, turni, colleghiPerOra, percorso);
         return percorso;
     }
@@ -80,7 +80,7 @@ public static class PromemoriaService
             : [];
         Directory.CreateDirectory(CartellaPdfTemporanei);
         string percorso = Path.Combine(CartellaPdfTemporanei,
-            NomeFile($"Evento_{e.Id}_{destinatario.Id}_{destinatario.NomeCompleto}") + ".pdf");
+            DocumentiInterniService.SanificaNomeFile($"Evento_{e.Id}_{destinatario.Id}_{destinatario.NomeCompleto}") + ".pdf");
         PdfExportService.EsportaRiepilogoEvento(e, destinatario, altri, partecipanti.Count, percorso);
         return percorso;
     }
@@ -139,15 +139,7 @@ public static class PromemoriaService
     }
 
     /// <summary>Cancella tutto il contenuto della cartella temporanea; non lancia mai.</summary>
-    public static void PuliziaCartellaPdf()
-    {
-        if (!Directory.Exists(CartellaPdfTemporanei)) return;
-        foreach (string f in Directory.EnumerateFiles(CartellaPdfTemporanei))
-        {
-            try { File.Delete(f); } catch { }
-        }
-        try { Directory.Delete(CartellaPdfTemporanei); } catch { }
-    }
+    public static void PuliziaCartellaPdf() => DocumentiInterniService.SvuotaCartella(CartellaPdfTemporanei);
 
     private static string TestoDocumento(DocumentoInterno d)
         => $"ti inviamo il documento \"{d.NomeVisualizzato}\" ({d.Categoria}).\n" +
@@ -156,11 +148,4 @@ public static class PromemoriaService
     private static string Firma() => ImpostazioniService.LeggiCircolo() is { Length: > 0 } circolo
         ? $"Saluti,\n{circolo}"
         : "Saluti";
-
-    private static string NomeFile(string nome)
-    {
-        foreach (char c in Path.GetInvalidFileNameChars())
-            nome = nome.Replace(c, '_');
-        return nome;
-    }
 }

@@ -31,21 +31,11 @@ public static class ProtocolloAllegatiService
         Directory.CreateDirectory(CartellaTemp);
         // Without an original name the stored name is used, so the file still decrypts.
         string nome = string.IsNullOrWhiteSpace(nomeOriginaleAllegato) ? nomeFileAllegato : nomeOriginaleAllegato;
-        foreach (char c in Path.GetInvalidFileNameChars())
-            nome = nome.Replace(c, '_');
-        string percorsoTemp = Path.Combine(CartellaTemp, nome);
+        string percorsoTemp = Path.Combine(CartellaTemp, DocumentiInterniService.SanificaNomeFile(nome));
         FileCryptoService.Decifra(Path.Combine(CartellaAllegati, nomeFileAllegato), percorsoTemp);
         return percorsoTemp;
     }
 
     /// <summary>Cancella le copie decifrate lasciate nella cartella temporanea.</summary>
-    public static void PuliziaCartellaTemp()
-    {
-        if (!Directory.Exists(CartellaTemp)) return;
-        foreach (string f in Directory.EnumerateFiles(CartellaTemp))
-        {
-            try { File.Delete(f); } catch { }
-        }
-        try { Directory.Delete(CartellaTemp); } catch { }
-    }
+    public static void PuliziaCartellaTemp() => DocumentiInterniService.SvuotaCartella(CartellaTemp);
 }
