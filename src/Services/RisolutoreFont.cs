@@ -2,8 +2,11 @@
  * Tells PDFsharp where the font files of the families that PdfExportService uses are: MigraDoc's
  * default Arial, Courier New for its error font, and Cambria for the MIMIT letter. Each family maps
  * to its regular, bold, italic and bold-italic files in one folder; a style whose file is missing
- * is simulated from the regular one. App registers the Windows fonts folder at start.
+ * is simulated from the regular one. PDFsharp reads no TrueType collection, and Windows keeps
+ * Cambria in cambria.ttc, so the first font of a collection is handed over as a font of its own.
+ * App registers the Windows fonts folder at start.
  */
+using System.Buffers.Binary;
 using PdfSharp.Fonts;
 
 namespace ZalbeZo.Services;
@@ -32,5 +35,34 @@ public class RisolutoreFont(string cartella, IReadOnlyDictionary<string, string[
             : new FontResolverInfo(Path.Combine(cartella, file[0]), bold, italic);
     }
 
-    public byte[]? GetFont(string faceName) => File.ReadAllBytes(faceName);
+    public byte[]? GetFont(string faceName)
+    {
+        byte[] dati = File.ReadAllBytes(faceName);
+        return dati.AsSpan(0, 4).SequenceEqual("ttcf"u8) ? PrimoFontDellaRaccolta(dati) : dati;
+    }
+
+    /// <summary>
+    /// Copia la directory delle tabelle del primo font della raccolta e le sue tabelle, allineate a
+    /// 4 byte, riscrivendo gli offset rispetto al nuovo file.
+    /// </summary>
+    private static byte[] PrimoFontDellaRaccolta(byte[] raccolta)
+    {
+        int inizio = BinaryPrimitives.ReadInt32BigEndian(raccolta.AsSpan(12));
+        int tabelle = BinaryPrimitives.ReadUInt16BigEndian(raccolta.AsSpan(inizio + 4));
+        byte[] directory = raccolta.AsSpan(inizio, 12 + 16 * tabelle).ToArray();
+        using var font = new MemoryStream();
+        font.Write(directory);
+        for (int i = 0; i < tabelle; i++)
+        {
+            Span<byte> voce = directory.AsSpan(12 + 16 * i, 16);
+            int offset = BinaryPrimitives.ReadInt32BigEndian(voce[8..]);
+            int lunghezza = BinaryPrimitives.ReadInt32BigEndian(voce[12..]);
+            BinaryPrimitives.WriteInt32BigEndian(voce[8..], (int)font.Length);
+            font.Write(raccolta, offset, lunghezza);
+            while (font.Length % 4 != 0) font.WriteByte(0);
+        }
+        byte[] risultato = font.ToArray();
+        directory.CopyTo(risultato, 0);
+        return risultato;
+    }
 }

@@ -2,6 +2,8 @@
  * Club events: single and recurring events saved through the event dialog, the occurrences that
  * RicorrenzeEventoService generates, deleting a rule, event types, participants and MIMIT.
  */
+using System.Buffers.Binary;
+using PdfSharp.Fonts;
 using ZalbeZo.Data;
 using ZalbeZo.Models;
 using ZalbeZo.ViewModels;
@@ -137,5 +139,44 @@ public class EventiTests
         Assert.True(Pdf.Pagine(pdf) >= 1);
         PdfExportService.EsportaListaPartecipantiEvento(ev, [mario], pdf);
         Assert.Equal(1, Pdf.Pagine(pdf));
+    }
+
+    [Fact]
+    public void LetteraMimit_CambriaDaUnaRaccoltaTtc()
+    {
+        // Windows keeps Cambria in cambria.ttc: a collection holding DejaVu Serif stands in for it.
+        string cartella = Ambiente.CartellaTemp();
+        byte[] ttf = File.ReadAllBytes("/usr/share/fonts/truetype/dejavu/DejaVuSerif.ttf");
+        byte[] ttc = new byte[16 + ttf.Length];
+        "ttcf"u8.CopyTo(ttc);
+        BinaryPrimitives.WriteInt32BigEndian(ttc.AsSpan(4), 0x00010000);
+        BinaryPrimitives.WriteInt32BigEndian(ttc.AsSpan(8), 1);
+        BinaryPrimitives.WriteInt32BigEndian(ttc.AsSpan(12), 16);
+        ttf.CopyTo(ttc, 16);
+        for (int i = 0; i < BinaryPrimitives.ReadUInt16BigEndian(ttf.AsSpan(4)); i++)
+        {
+            var offset = ttc.AsSpan(16 + 12 + 16 * i + 8, 4);
+            BinaryPrimitives.WriteInt32BigEndian(offset, BinaryPrimitives.ReadInt32BigEndian(offset) + 16);
+        }
+        File.WriteAllBytes(Path.Combine(cartella, "cambria.ttc"), ttc);
+        File.Copy("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf", Path.Combine(cartella, "arial.ttf"));
+
+        var ev = new Evento { Titolo = "Maratona", DataInizio = DateTime.Today, DataFine = DateTime.Today };
+        string pdf = Path.Combine(cartella, "mimit.pdf");
+        // Fonts resolved by earlier tests are cached, so the font management starts anew.
+        PdfSharp.Diagnostics.PdfSharpCore.ResetAll();
+        GlobalFontSettings.FontResolver = new RisolutoreFont(cartella, new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["Arial"] = ["arial.ttf", "-", "-", "-"],
+            ["Courier New"] = ["arial.ttf", "-", "-", "-"],
+            ["Cambria"] = ["cambria.ttc", "-", "-", "-"],
+        });
+        try { PdfExportService.EsportaComunicazioneMimit(ev, [new Radioamatore { Nome = "Luca", Cognome = "Rossi" }], pdf); }
+        finally
+        {
+            PdfSharp.Diagnostics.PdfSharpCore.ResetAll();
+            GlobalFontSettings.FontResolver = FontDejaVu.Risolutore();
+        }
+        Assert.True(Pdf.Pagine(pdf) >= 1);
     }
 }
