@@ -30,6 +30,8 @@ public static class PortaleWebService
         byte[] sale = RandomNumberGenerator.GetBytes(16);
         byte[] chiave = Rfc2898DeriveBytes.Pbkdf2(passphrase, sale, IterazioniPbkdf2, HashAlgorithmName.SHA256, 32);
 
+        // Prima di cancellare o scrivere, git conferma che la cartella è la radice di un repo.
+        Git(cartellaRepo, "rev-parse");
         string cartellaFile = Path.Combine(cartellaRepo, "file");
         if (Directory.Exists(cartellaFile)) Directory.Delete(cartellaFile, true);
         Directory.CreateDirectory(cartellaFile);
@@ -99,6 +101,8 @@ public static class PortaleWebService
             UseShellExecute = false,
             CreateNoWindow = true
         };
+        // Git non risale oltre la cartella: una sottocartella di un altro repo non vale.
+        psi.Environment["GIT_CEILING_DIRECTORIES"] = Path.GetDirectoryName(Path.GetFullPath(cartella));
         foreach (string a in argomenti) psi.ArgumentList.Add(a);
         using Process p = Process.Start(psi)!;
         Task<string> output = p.StandardOutput.ReadToEndAsync();

@@ -207,9 +207,15 @@ public partial class MainWindow : Window
             return;
         }
 
-        // The dialog checks against the stored hash of the current user. Only a true result opens
-        // the settings; cancelling or closing the dialog leaves the current view in place.
-        var conferma = new DialogoConfermaPasswordWindow(utente.PasswordHash) { Owner = this };
+        // The dialog checks against the hash stored now, so a password changed after login counts.
+        // Only a true result opens the settings; cancelling or closing the dialog leaves the current view in place.
+        var salvato = new UtenteRepository().Elenca().FirstOrDefault(u => u.Id == utente.Id);
+        if (salvato == null)
+        {
+            return;
+        }
+
+        var conferma = new DialogoConfermaPasswordWindow(salvato.PasswordHash) { Owner = this };
         if (conferma.ShowDialog() != true)
         {
             return;

@@ -111,13 +111,22 @@ public class ApiEPortaleTests
     }
 
     [Fact]
-    public void Portale_SenzaRemotoIlPushFallisce()
+    public void Portale_CartellaFuoriDalRepoIntattaESenzaRemotoIlPushFallisce()
     {
         Ambiente.NuovoDatabase();
         string clone = Ambiente.CartellaTemp();
         Git(clone, "init", "-q");
         Git(clone, "config", "user.email", "portale@example.org");
         Git(clone, "config", "user.name", "Portale");
+
+        string appunti = Path.Combine(clone, "sotto", "file", "appunti.txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(appunti)!);
+        File.WriteAllText(appunti, "mie note");
+        var errore = Assert.Throws<InvalidOperationException>(() => PortaleWebService.Pubblica(Path.Combine(clone, "sotto"), "frase"));
+        Assert.StartsWith("git rev-parse", errore.Message);
+        Assert.True(File.Exists(appunti));
+        Assert.Single(Directory.GetFileSystemEntries(Path.Combine(clone, "sotto")));
+
         Assert.Throws<InvalidOperationException>(() => PortaleWebService.Pubblica(clone, "frase"));
     }
 }
