@@ -33,18 +33,25 @@ public static class PromemoriaService
     /// in ordine e senza doppioni.
     /// </summary>
     public static List<Disponibilita> TurniSettimana(long radioamatoreId, DateTime lunedi)
+        => TurniSettimana(radioamatoreId, lunedi, RicorrentiSettimana(lunedi));
+
+    private static List<Disponibilita> TurniSettimana(long radioamatoreId, DateTime lunedi, ILookup<long, DateTime> ricorrenti)
+    {
+        var salvate = new DisponibilitaRepository()
+            .PerRadioamatore(radioamatoreId, lunedi.Date, lunedi.Date.AddDays(7))
+            .Select(d => d.InizioSlot);
+        return salvate.Concat(ricorrenti[radioamatoreId]).Distinct().Order()
+            .Select(s => new Disponibilita { RadioamatoreId = radioamatoreId, InizioSlot = s })
+            .ToList();
+    }
+
+    /// <summary>Le ore da ricorrenza della settimana, per radioamatore: un'espansione per tutti.</summary>
+    private static ILookup<long, DateTime> RicorrentiSettimana(DateTime lunedi)
     {
         // Ical.Net rifiuta le date Local: la settimana si conta su date "floating".
         lunedi = DateTime.SpecifyKind(lunedi.Date, DateTimeKind.Unspecified);
-        var salvate = new DisponibilitaRepository()
-            .PerRadioamatore(radioamatoreId, lunedi, lunedi.AddDays(7))
-            .Select(d => d.InizioSlot);
-        var ricorrenti = new RicorrenzeService().Espandi(lunedi, lunedi.AddDays(7))
-            .Where(o => o.RadioamatoreId == radioamatoreId)
-            .Select(o => o.Giorno.AddHours(o.Ora));
-        return salvate.Concat(ricorrenti).Distinct().Order()
-            .Select(s => new Disponibilita { RadioamatoreId = radioamatoreId, InizioSlot = s })
-            .ToList();
+        return new RicorrenzeService().Espandi(lunedi, lunedi.AddDays(7))
+            .ToLookup(o => o.RadioamatoreId, o => o.Giorno.AddHours(o.Ora));
     }
 
     /// <summary>
@@ -56,8 +63,9 @@ public static class PromemoriaService
         var colleghiPerOra = turni.ToDictionary(t => t.InizioSlot, _ => new List<string>());
         if (usaGruppo)
         {
+            var ricorrenti = RicorrentiSettimana(lunedi);
             foreach (Radioamatore altro in new RadioamatoreRepository().Elenca().Where(a => a.Id != r.Id))
-                foreach (Disponibilita t in TurniSettimana(altro.Id, lunedi))
+                foreach (Disponibilita t in TurniSettimana(altro.Id, lunedi, ricorrenti))
                     if (colleghiPerOra.TryGetValue(t.InizioSlot, out List<string>? nomi))
                         nomi.Add(altro.NomeCompleto);
         }
