@@ -34,7 +34,7 @@ public class DisponibilitaRepository
         // Example: in a zone at UTC+1, local 10 March spans from 9 March 23:00Z up to, but not
         // including, 10 March 23:00Z.
         var inizioUtc = DateTime.SpecifyKind(giorno.Date, DateTimeKind.Local).ToUniversalTime();
-        var fineUtc = inizioUtc.AddDays(1);
+        var fineUtc = DateTime.SpecifyKind(giorno.Date.AddDays(1), DateTimeKind.Local).ToUniversalTime();
         using var c = DatabaseContext.ApriConnessione();
         return c.Query<Disponibilita>(
             "SELECT Id, RadioamatoreId, InizioSlot, RicorrenzaId FROM Disponibilita WHERE InizioSlot >= @Inizio AND InizioSlot < @Fine",

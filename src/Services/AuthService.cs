@@ -93,6 +93,8 @@ public static class AuthService {
             LogRepository.Registra(null, username, TipoAzione.LoginFallito, "Troppi tentativi di recupero password, bloccato");
             return false;
         }
+        if (Tentativi.TryGetValue(chiave, out t) && DateTime.UtcNow - t.Inizio >= FinestraTentativi)
+            Tentativi[chiave] = (0, DateTime.UtcNow);
 
         var repo = new UtenteRepository();
         var u = repo.PerUsername(username);

@@ -114,13 +114,22 @@ public static class BackupService
             return false;
 
         // Documents go at the root of the zip and attachments under PROTOCOLLO/, which is the
-        // prefix RipristinaDocumenti uses to route them back.
-        using (ZipArchive archivio = ZipFile.Open(percorsoOggi, ZipArchiveMode.Create))
+        // prefix RipristinaDocumenti uses to route them back. A file that cannot be read removes
+        // the partial zip, so the next call makes the day's backup again.
+        try
         {
-            foreach (string file in fileDocumenti)
-                archivio.CreateEntryFromFile(file, Path.GetFileName(file), CompressionLevel.Optimal);
-            foreach (string file in fileAllegatiProtocollo)
-                archivio.CreateEntryFromFile(file, "PROTOCOLLO/" + Path.GetFileName(file), CompressionLevel.Optimal);
+            using (ZipArchive archivio = ZipFile.Open(percorsoOggi, ZipArchiveMode.Create))
+            {
+                foreach (string file in fileDocumenti)
+                    archivio.CreateEntryFromFile(file, Path.GetFileName(file), CompressionLevel.Optimal);
+                foreach (string file in fileAllegatiProtocollo)
+                    archivio.CreateEntryFromFile(file, "PROTOCOLLO/" + Path.GetFileName(file), CompressionLevel.Optimal);
+            }
+        }
+        catch
+        {
+            File.Delete(percorsoOggi);
+            throw;
         }
 
         // Pruning runs after the new zip is closed, so today's archive counts among the thirty

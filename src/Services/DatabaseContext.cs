@@ -26,11 +26,20 @@ public static class DatabaseContext
             ForeignKeys = true
         }.ConnectionString);
         connessione.Open();
-        using var cmd = connessione.CreateCommand();
-        // Set on every open: busy_timeout waits up to 5000 ms on a locked database before
-        // erroring.
-        cmd.CommandText = "PRAGMA journal_mode=WAL; PRAGMA synchronous=NORMAL; PRAGMA busy_timeout=5000;";
-        cmd.ExecuteNonQuery();
+        try
+        {
+            using var cmd = connessione.CreateCommand();
+            // Set on every open: busy_timeout waits up to 5000 ms on a locked database before
+            // erroring.
+            cmd.CommandText = "PRAGMA journal_mode=WAL; PRAGMA synchronous=NORMAL; PRAGMA busy_timeout=5000;";
+            cmd.ExecuteNonQuery();
+        }
+        catch
+        {
+            // The caller never receives the connection, so it is closed here.
+            connessione.Dispose();
+            throw;
+        }
         return connessione;
     }
 }

@@ -108,6 +108,9 @@ public static class DatabaseInitializer
     /// </summary>
     private static void Migra(System.Data.Common.DbConnection conn)
     {
+        // Every step runs in one transaction, committed at the end: a failure rolls back the
+        // schema changes together with the version, so the next start retries from the same point.
+        using var tx = conn.BeginTransaction();
         // A missing version row is treated as '1'. Versions are compared as strings with exact
         // equality, so '10' matches only the block that checks for "10".
         var versione = conn.ExecuteScalar<string>("SELECT Valore FROM Impostazioni WHERE Chiave = 'SchemaVersione'") ?? "1";
@@ -424,5 +427,6 @@ public static class DatabaseInitializer
             // Records '18' as the stored version.
             conn.Execute("UPDATE Impostazioni SET Valore = '18' WHERE Chiave = 'SchemaVersione'");
         }
+        tx.Commit();
     }
 }

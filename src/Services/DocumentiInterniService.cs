@@ -48,12 +48,12 @@ public static class DocumentiInterniService
 
     public static void Aggiorna(DocumentoInterno d, string nomeVisualizzato, string categoria, string? note, string? nuovoPercorsoFile, DateTime? dataPubblicazione)
     {
+        string? vecchioFile = null;
         if (nuovoPercorsoFile is not null)
         {
-            // The old encrypted file is deleted before the new one is written, and the replacement
-            // gets a fresh GUID name.
-            string vecchioFile = Path.Combine(CartellaDocumenti, d.NomeFileSalvato);
-            if (File.Exists(vecchioFile)) File.Delete(vecchioFile);
+            // The replacement gets a fresh GUID name, and the old encrypted file is deleted only
+            // once the row points at the new one, so a replacement that fails loses nothing.
+            vecchioFile = Path.Combine(CartellaDocumenti, d.NomeFileSalvato);
             string nuovoCifrato = $"{Guid.NewGuid():N}.enc";
             FileCryptoService.Cifra(nuovoPercorsoFile, Path.Combine(CartellaDocumenti, nuovoCifrato));
             d.NomeFileSalvato = nuovoCifrato;
@@ -65,6 +65,7 @@ public static class DocumentiInterniService
         d.DataPubblicazione = dataPubblicazione;
         // Writes the metadata changes whether or not the file was replaced.
         Repo.Aggiorna(d);
+        if (vecchioFile is not null && File.Exists(vecchioFile)) File.Delete(vecchioFile);
     }
 
     public static string DecifraInTemp(DocumentoInterno d) => DecifraInCartella(d, CartellaTemp);

@@ -62,8 +62,13 @@ public partial class DialogoUtenteViewModel : ObservableObject
                 return false;
             }
             // In edit mode Password and ConfermaPassword are ignored: only the username and role
-            // are written.
-            _repo.Modifica(_esistente.Id, Username, ruoloScelto);
+            // are written. A username taken by another user is reported as in create mode.
+            try { _repo.Modifica(_esistente.Id, Username, ruoloScelto); }
+            catch (SqliteException)
+            {
+                MessaggioErrore = "Esiste gia' un utente con questo username";
+                return false;
+            }
             // If there is no session user, the entry is logged with a null id and "?" as the name.
             LogRepository.Registra(operatore?.Id, operatore?.Username ?? "?", TipoAzione.Modifica,
                 $"Modificato utente {Username} (ruolo {ruoloScelto})");

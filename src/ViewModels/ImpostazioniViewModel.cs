@@ -165,13 +165,14 @@ namespace ZalbeZo.ViewModels
 
         /// <summary>
         /// Writes at most two lines, the club line and then "E-mail: " plus the address, matching
-        /// what the constructor parses.
+        /// what the constructor parses. With an e-mail the club line is written even when empty,
+        /// so the address stays on the second line.
         /// </summary>
         public void SalvaCartaIntestataMimit()
         {
             var righe = new System.Collections.Generic.List<string>();
-            if (!string.IsNullOrWhiteSpace(CircoloMimitTesto))
-                righe.Add(CircoloMimitTesto.Trim());
+            if (!string.IsNullOrWhiteSpace(CircoloMimitTesto) || !string.IsNullOrWhiteSpace(EmailMimit))
+                righe.Add(CircoloMimitTesto?.Trim() ?? string.Empty);
             if (!string.IsNullOrWhiteSpace(EmailMimit))
                 righe.Add("E-mail: " + EmailMimit.Trim());
             ImpostazioniService.ImpostaCartaIntestataMimit(string.Join("\n", righe));

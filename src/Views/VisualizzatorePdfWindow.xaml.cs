@@ -20,13 +20,15 @@ public partial class VisualizzatorePdfWindow : Window
     private readonly string _percorsoPdf;
     /// <summary>
     /// The environment is cached across windows, so it and its user data folder under
-    /// App.CartellaDati are created only once per process.
+    /// App.CartellaDati are created only once per process. A failed creation is not kept, so the
+    /// next window tries again.
     /// </summary>
     private static Task<CoreWebView2Environment>? _ambienteCondiviso;
 
     private static Task<CoreWebView2Environment> OttieniAmbiente()
     {
         var cartellaUtente = Path.Combine(App.CartellaDati, "WebView2");
+        if (_ambienteCondiviso is { IsFaulted: true } or { IsCanceled: true }) _ambienteCondiviso = null;
         return _ambienteCondiviso ??= CoreWebView2Environment.CreateAsync(null, cartellaUtente);
     }
 
@@ -76,7 +78,17 @@ public partial class VisualizzatorePdfWindow : Window
         };
         if (dlg.ShowDialog() != true) return;
 
-        File.Copy(_percorsoPdf, dlg.FileName, overwrite: true);
+        try
+        {
+            File.Copy(_percorsoPdf, dlg.FileName, overwrite: true);
+        }
+        catch (IOException ex)
+        {
+            // A destination held open by another program, or the document itself, is reported
+            // and the window stays open.
+            MessageBox.Show($"Impossibile salvare il PDF:\n{ex.Message}", "Salva PDF", MessageBoxButton.OK, MessageBoxImage.Warning);
+            return;
+        }
         // After the copy, which overwrites any existing file, Explorer opens with the saved copy
         // selected.
         Process.Start(new ProcessStartInfo("explorer.exe", $"/select,\"{dlg.FileName}\"") { UseShellExecute = true });

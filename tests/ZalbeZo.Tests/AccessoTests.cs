@@ -76,7 +76,7 @@ public class AccessoTests
     }
 
     [Fact]
-    public void Login_BloccoDopoCinqueErrori_AncheConLaPasswordGiusta()
+    public void Login_BloccoDopoCinqueErrori_AncheConLaPasswordGiusta_PassataLaFinestraSiRiparteDaUno()
     {
         Ambiente.NuovoDatabase();
         CreaUtente("bloccato");
@@ -87,6 +87,13 @@ public class AccessoTests
         for (int i = 0; i < 5; i++)
             Assert.Equal(RisultatoLogin.CredenzialiErrate, AuthService.ProvaLogin("Bloccato", "errata123", out _));
         Assert.Equal(RisultatoLogin.TroppiTentativi, AuthService.ProvaLogin("bloccato", PasswordBuona, out _));
+
+        // Ten minutes later one wrong recovery code counts as the first failure, not the sixth.
+        var tentativi = (Dictionary<string, (int Conto, DateTime Inizio)>)typeof(AuthService)
+            .GetField("Tentativi", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null)!;
+        tentativi["bloccato"] = (5, DateTime.UtcNow.AddMinutes(-11));
+        Assert.False(AuthService.RecuperaPassword("bloccato", "AAAA-AAAA-AA", "Nuova12345"));
+        Assert.Equal(RisultatoLogin.Ok, AuthService.ProvaLogin("bloccato", PasswordBuona, out _));
     }
 
     [Fact]
@@ -131,7 +138,7 @@ public class AccessoTests
     }
 
     [Fact]
-    public void Utenti_NuovoDuplicatoUltimoAdminEPaginazioneDelLog()
+    public void Utenti_NuovoERinominatoDuplicatiUltimoAdminEPaginazioneDelLog()
     {
         Ambiente.NuovoDatabase();
         var admin = CreaUtente("admin");
@@ -147,6 +154,9 @@ public class AccessoTests
         var declassa = new DialogoUtenteViewModel(admin) { IndiceRuolo = 1 };
         Assert.False(declassa.Salva());
         Assert.Equal("Non puoi togliere l'ultimo Admin attivo", declassa.MessaggioErrore);
+        var rinomina = new DialogoUtenteViewModel(new UtenteRepository().PerUsername("lettore")) { Username = "Admin" };
+        Assert.False(rinomina.Salva());
+        Assert.Equal("Esiste gia' un utente con questo username", rinomina.MessaggioErrore);
 
         var vm = new UtentiViewModel();
         Assert.Equal("Non puoi disattivare il tuo stesso account.", vm.ImpostaAttivo(admin, false));

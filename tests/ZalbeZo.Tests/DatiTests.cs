@@ -14,11 +14,25 @@ namespace ZalbeZo.Tests;
 public class DatiTests
 {
     [Fact]
-    public void Schema_NuovoAllaVersione18_MigrazioniRipetibiliEFileCifrato()
+    public void Schema_NuovoAllaVersione18_MigrazioniRipetibiliAnnullateSeFallisconoEFileCifrato()
     {
         Ambiente.NuovoDatabase();
         DatabaseInitializer.VerificaMigrazioni();
         DatabaseInitializer.CreaSchema();
+        using (var c = DatabaseContext.ApriConnessione())
+            Assert.Equal("18", c.ExecuteScalar<string>("SELECT Valore FROM Impostazioni WHERE Chiave = 'SchemaVersione'"));
+
+        // A step that fails halfway leaves the schema as it was, so the upgrade can run again.
+        using (var c = DatabaseContext.ApriConnessione())
+            c.Execute(@"ALTER TABLE Protocollo DROP COLUMN NomeFileAllegato; ALTER TABLE DocumentiInterni DROP COLUMN DataPubblicazione;
+                UPDATE Impostazioni SET Valore = '15' WHERE Chiave = 'SchemaVersione'");
+        Assert.Throws<SqliteException>(DatabaseInitializer.VerificaMigrazioni);
+        using (var c = DatabaseContext.ApriConnessione())
+        {
+            Assert.Equal(0, c.ExecuteScalar<long>("SELECT COUNT(*) FROM pragma_table_info('Protocollo') WHERE name = 'NomeFileAllegato'"));
+            c.Execute("ALTER TABLE Protocollo DROP COLUMN NomeOriginaleAllegato");
+        }
+        DatabaseInitializer.VerificaMigrazioni();
         using (var c = DatabaseContext.ApriConnessione())
             Assert.Equal("18", c.ExecuteScalar<string>("SELECT Valore FROM Impostazioni WHERE Chiave = 'SchemaVersione'"));
 
@@ -105,11 +119,23 @@ public class DatiTests
     }
 
     [Fact]
-    public void BackupDocumenti_SenzaFileNienteZip()
+    public void BackupDocumenti_SenzaFileNienteZip_FileBloccatoNessunoZipParziale()
     {
         Ambiente.NuovoDatabase();
         Assert.False(BackupService.EseguiBackupDocumentiSeNecessario());
         Assert.False(Directory.Exists(BackupService.CartellaBackupDocumenti));
+
+        Directory.CreateDirectory(DocumentiInterniService.CartellaDocumenti);
+        File.WriteAllText(Path.Combine(DocumentiInterniService.CartellaDocumenti, "a.enc"), "a");
+        string bloccato = Path.Combine(DocumentiInterniService.CartellaDocumenti, "b.enc");
+        File.WriteAllText(bloccato, "b");
+        using (new FileStream(bloccato, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            Assert.ThrowsAny<IOException>(() => BackupService.EseguiBackupDocumentiSeNecessario());
+        Assert.Empty(Directory.GetFiles(BackupService.CartellaBackupDocumenti));
+
+        Assert.True(BackupService.EseguiBackupDocumentiSeNecessario());
+        using var zip = ZipFile.OpenRead(Directory.GetFiles(BackupService.CartellaBackupDocumenti).Single());
+        Assert.Equal(["a.enc", "b.enc"], zip.Entries.Select(e => e.FullName).Order());
     }
 
     [Fact]

@@ -89,7 +89,7 @@ public class SegreteriaTests
     }
 
     [Fact]
-    public void DocumentiInterni_SalvaModificaApreInviaElimina()
+    public void DocumentiInterni_SalvaModificaSostitutoIlleggibileApreInviaElimina()
     {
         Ambiente.NuovoDatabase();
         string cartella = Ambiente.CartellaTemp();
@@ -107,6 +107,12 @@ public class SegreteriaTests
         Assert.Matches("^[0-9a-f]{32}\\.enc$", doc.NomeFileSalvato);
         DocumentiInterniService.Aggiorna(doc, "Verbale a/b", "Verbali", "firmato", null, null);
         Assert.Equal("Verbale a_b.pdf", Path.GetFileName(DocumentiInterniService.DecifraInCartella(doc, cartella)));
+        // A replacement that cannot be read leaves the stored document as it was.
+        string sostituto = Path.Combine(cartella, "Sostituto.pdf");
+        File.WriteAllText(sostituto, "nuovo");
+        using (new FileStream(sostituto, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            Assert.ThrowsAny<IOException>(() => DocumentiInterniService.Aggiorna(doc, "Verbale a/b", "Verbali", "firmato", sostituto, null));
+        Assert.Equal("verbale", File.ReadAllText(DocumentiInterniService.DecifraInCartella(doc, cartella)));
 
         DisponibilitaTests.CreaSocio("Rossi");
         var whatsapp = new DialogoInvioWhatsAppDocumentoViewModel(doc);
