@@ -93,8 +93,6 @@ public static class AuthService {
             LogRepository.Registra(null, username, TipoAzione.LoginFallito, "Troppi tentativi di recupero password, bloccato");
             return false;
         }
-        if (Tentativi.TryGetValue(chiave, out t) && DateTime.UtcNow - t.Inizio >= FinestraTentativi)
-            Tentativi[chiave] = (0, DateTime.UtcNow);
 
         var repo = new UtenteRepository();
         var u = repo.PerUsername(username);
@@ -120,8 +118,8 @@ public static class AuthService {
 
     private static void AumentaTentativi(string chiave) {
         // Each failure moves the window start to now, so the lockout lasts 10 minutes from the
-        // latest failure.
-        if (Tentativi.TryGetValue(chiave, out var t))
+        // latest failure. A failure after the window has lapsed counts again from one.
+        if (Tentativi.TryGetValue(chiave, out var t) && DateTime.UtcNow - t.Inizio < FinestraTentativi)
             Tentativi[chiave] = (t.Conto + 1, DateTime.UtcNow);
         else
             Tentativi[chiave] = (1, DateTime.UtcNow);
