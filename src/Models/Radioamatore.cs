@@ -69,9 +69,9 @@ public class Radioamatore
         {
             // Takes the first character only, and an empty part contributes nothing. Example:
             // Cognome "verdi" and Nome "luca" give "VL"; Cognome "verdi" alone gives "V".
-            string icon = string.IsNullOrEmpty(Cognome) ? "" : Cognome[..1];
-            string inon = string.IsNullOrEmpty(Nome)    ? "" : Nome[..1];
-            return (icon + inon).ToUpperInvariant();
+            string inizialeCognome = string.IsNullOrEmpty(Cognome) ? "" : Cognome[..1];
+            string inizialeNome    = string.IsNullOrEmpty(Nome)    ? "" : Nome[..1];
+            return (inizialeCognome + inizialeNome).ToUpperInvariant();
         }
     }
 }

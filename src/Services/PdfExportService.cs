@@ -359,16 +359,16 @@ public static class PdfExportService
             striscia.Height = Unit.FromCentimeter(0.6);
             for (int col = 0; col < dettaglio.Copertura.Count; col++)
             {
-                CellaOra sfondo = dettaglio.Copertura[col];
+                CellaOra cellaOra = dettaglio.Copertura[col];
                 Cell cella = striscia.Cells[col];
                 // The same severity mapping as the monthly calendar: Rosso gives RossoCella,
                 // Arancio gives GialloCella, and any other level gives VerdeCella.
-                cella.Shading.Color = sfondo.Livello == LivelloCopertura.Rosso ? RossoCella :
-                    sfondo.Livello == LivelloCopertura.Arancio ? GialloCella : VerdeCella;
+                cella.Shading.Color = cellaOra.Livello == LivelloCopertura.Rosso ? RossoCella :
+                    cellaOra.Livello == LivelloCopertura.Arancio ? GialloCella : VerdeCella;
                 cella.VerticalAlignment = MigraDoc.DocumentObjectModel.Tables.VerticalAlignment.Center;
                 cella.Format.Alignment = ParagraphAlignment.Center;
                 // Each strip cell shows its hour number in 7 pt, centred both ways.
-                Paragraph numero = cella.AddParagraph(sfondo.Ora.ToString());
+                Paragraph numero = cella.AddParagraph(cellaOra.Ora.ToString());
                 numero.Format.Font.Size = 7;
             }
 

@@ -8,7 +8,7 @@ using ZalbeZo.Models;
 namespace ZalbeZo.ViewModels;
 
 /// <summary>
-/// Singolo giorno della griglia mensile in AmministrazioneView.
+/// Singolo giorno della griglia mensile in CalendarioMensileView.
 /// Una classe normale (niente ObservableObject): viene sostituita per intero ad ogni cambio di mese, quindi non
 /// servono notifiche di proprietà né DependsOn calcolati.
 ///
