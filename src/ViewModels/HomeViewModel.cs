@@ -109,10 +109,9 @@ public partial class HomeViewModel : ObservableObject
             .Where(e => e.DataInizio.Date <= ultimoGiorno && e.DataFine.Date >= primoGiorno)
             .ToList();
 
-        var apertura = (int)primoGiorno.DayOfWeek;
         // DayOfWeek counts Sunday as 0. For a month starting on Sunday, (0+6)%7 = 6, so the grid
         // opens on the Monday six days earlier.
-        var offset = (apertura + 6) % 7; // lun=0 ... dom=6
+        var offset = ((int)primoGiorno.DayOfWeek + 6) % 7; // lun=0 ... dom=6
         var primoVisibile = primoGiorno.AddDays(-offset);
         var giorni = new List<GiornoHome>();
         // Forty-two cells cover six full weeks. A 31-day month with offset 6 needs 37 cells, so

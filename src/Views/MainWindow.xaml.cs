@@ -82,7 +82,9 @@ public partial class MainWindow : Window
         // The theme switches between "Scuro" and "Chiaro". Any stored value other than "Scuro",
         // including an empty one, switches to "Scuro".
         string attuale = ImpostazioniService.LeggiTema();
-        ImpostazioniService.ImpostaTema(attuale == "Scuro" ? "Chiaro" : "Scuro");
+        ImpostazioniService.ImpostaTema(attuale == ImpostazioniService.TemaScuro
+            ? ImpostazioniService.TemaChiaro
+            : ImpostazioniService.TemaScuro);
         AggiornaTestoBottoneTema();
         MessageBox.Show("Riavvia l'app (chiudi e riapri) per applicare il nuovo tema.",
             "Tema", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -91,7 +93,7 @@ public partial class MainWindow : Window
     private void AggiornaTestoBottoneTema()
     {
         // The button always offers the theme that is not currently stored.
-        BtnTema.Content = ImpostazioniService.LeggiTema() == "Scuro" ? "☀  Tema chiaro" : "🌙  Tema scuro";
+        BtnTema.Content = ImpostazioniService.LeggiTema() == ImpostazioniService.TemaScuro ? "☀  Tema chiaro" : "🌙  Tema scuro";
     }
 
     /// <summary>
