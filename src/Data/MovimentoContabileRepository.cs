@@ -12,7 +12,8 @@ namespace ZalbeZo.Data;
 public class MovimentoContabileRepository
 {
     public IEnumerable<MovimentoContabile> ElencaAnno(int anno)
-    {        using var c = DatabaseContext.ApriConnessione();
+    {
+        using var c = DatabaseContext.ApriConnessione();
         // strftime extracts the year from the stored date; a year's entries come ordered by date,
         // then by id for entries on the same day.
         return c.Query<MovimentoContabile>(
@@ -31,7 +32,8 @@ public class MovimentoContabileRepository
     }
 
     public long Crea(MovimentoContabile m)
-    {        using var c = DatabaseContext.ApriConnessione();
+    {
+        using var c = DatabaseContext.ApriConnessione();
         // Tipo is stored as its integer enum value, and CreatoIl is set here in UTC.
         return c.QuerySingle<long>(
             "INSERT INTO MovimentiContabili(Data, Tipo, Importo, Categoria, Descrizione, CreatoIl) VALUES(@Data, @Tipo, @Importo, @Categoria, @Descrizione, @CreatoIl); SELECT last_insert_rowid();",
@@ -47,7 +49,8 @@ public class MovimentoContabileRepository
     }
 
     public void Aggiorna(MovimentoContabile m)
-    {        using var c = DatabaseContext.ApriConnessione();
+    {
+        using var c = DatabaseContext.ApriConnessione();
         c.Execute(
             "UPDATE MovimentiContabili SET Data = @Data, Tipo = @Tipo, Importo = @Importo, Categoria = @Categoria, Descrizione = @Descrizione WHERE Id = @Id",
             new
@@ -62,18 +65,21 @@ public class MovimentoContabileRepository
     }
 
     public void Elimina(long id)
-    {        using var c = DatabaseContext.ApriConnessione();
+    {
+        using var c = DatabaseContext.ApriConnessione();
         c.Execute("DELETE FROM MovimentiContabili WHERE Id = @Id", new { Id = id });
     }
 
     public decimal LeggiSaldoIniziale(int anno)
-    {        using var c = DatabaseContext.ApriConnessione();
+    {
+        using var c = DatabaseContext.ApriConnessione();
         // A year with no row in AnniContabili reads as a balance of 0.
         return c.ExecuteScalar<decimal?>("SELECT SaldoIniziale FROM AnniContabili WHERE Anno = @Anno", new { Anno = anno }) ?? 0m;
     }
 
     public void ImpostaSaldoIniziale(int anno, decimal saldo)
-    {        using var c = DatabaseContext.ApriConnessione();
+    {
+        using var c = DatabaseContext.ApriConnessione();
         // Upsert: inserts the year's balance or, if the year already exists, overwrites only
         // SaldoIniziale.
         c.Execute(

@@ -12,7 +12,8 @@ namespace ZalbeZo.Data;
 public class ProtocolloRepository
 {
     public IEnumerable<Protocollo> ElencaAnno(int anno)
-    {        using var c = DatabaseContext.ApriConnessione();
+    {
+        using var c = DatabaseContext.ApriConnessione();
         return c.Query<Protocollo>(
             "SELECT Id, Numero, Anno, Data, Tipo, Oggetto, MittenteDestinatario, Riferimento, CreatoIl, NomeFileAllegato, NomeOriginaleAllegato FROM Protocollo WHERE Anno = @Anno ORDER BY Numero",
             new { Anno = anno });
@@ -27,7 +28,8 @@ public class ProtocolloRepository
     }
 
     public int ProssimoNumero(int anno)
-    {        using var c = DatabaseContext.ApriConnessione();
+    {
+        using var c = DatabaseContext.ApriConnessione();
         // MAX returns NULL for a year with no entries, which gives 1; with numbers 1, 2 and 5
         // present, the next is 6.
         var max = c.ExecuteScalar<int?>("SELECT MAX(Numero) FROM Protocollo WHERE Anno = @Anno", new { Anno = anno });
@@ -35,7 +37,8 @@ public class ProtocolloRepository
     }
 
     public long Crea(Protocollo p)
-    {        using var c = DatabaseContext.ApriConnessione();
+    {
+        using var c = DatabaseContext.ApriConnessione();
         // Data keeps only the date part, and CreatoIl is set here in UTC.
         return c.QuerySingle<long>(
             "INSERT INTO Protocollo(Numero, Anno, Data, Tipo, Oggetto, MittenteDestinatario, Riferimento, CreatoIl, NomeFileAllegato, NomeOriginaleAllegato) VALUES(@Numero, @Anno, @Data, @Tipo, @Oggetto, @MittenteDestinatario, @Riferimento, @CreatoIl, @NomeFileAllegato, @NomeOriginaleAllegato); SELECT last_insert_rowid();",
@@ -55,7 +58,8 @@ public class ProtocolloRepository
     }
 
     public void Aggiorna(Protocollo p)
-    {        using var c = DatabaseContext.ApriConnessione();
+    {
+        using var c = DatabaseContext.ApriConnessione();
         // Numero and Anno are left out of the update, so a letter keeps its place in the register;
         // the attachment name fields are always overwritten, nulls included.
         c.Execute(
@@ -74,7 +78,8 @@ public class ProtocolloRepository
     }
 
     public void Elimina(long id)
-    {        using var c = DatabaseContext.ApriConnessione();
+    {
+        using var c = DatabaseContext.ApriConnessione();
         c.Execute("DELETE FROM Protocollo WHERE Id = @Id", new { Id = id });
     }
 }

@@ -33,7 +33,7 @@ public class RicorrenzeService
     {
         foreach (var r in _repo.Elenca())
         {
-            // la fine ric­orrenza è inclusiva del suo ultimo giorno:
+            // la fine ricorrenza è inclusiva del suo ultimo giorno:
             // confrontiamo con il limite di fine giornata, senza
             // superare la fine dell'intervallo richiesto
             DateTime fine = r.DataFine.HasValue && r.DataFine.Value.AddDays(1) < aEsclusivo
